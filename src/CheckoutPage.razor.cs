@@ -12,12 +12,13 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using ShopService.Services;
-using ZENRETIA2.Shared;
+using YGOVN2.Shared;
 using InterfaceService.State;
 using System.Text.RegularExpressions;
 
 namespace CheckoutPage
 {
+    [Route("/checkout")]
     public class CheckoutPage : ComponentBase, IDisposable
     {
         [Inject]

@@ -17,6 +17,7 @@ using YGOVN2.Shared;
 
 namespace CheckoutPage
 {
+    [Route("/checkout/shipping")]
     public partial class CheckoutShipping : ComponentBase, IDisposable
     {
         /// <summary>
@@ -108,7 +109,7 @@ namespace CheckoutPage
             // Both rows share one helper. COD is the only row passed isChecked = true, so it is
             // the option preselected on first render.
             builder.OpenRegion(26);
-            RenderShipMethodRow(builder, "courier", ShipMethods.Cod, true,
+            RenderShipMethodRow(builder, "courier", ShipMethods.COD, true,
                 "<span class=\"text-dark fw-medium\">Giao hàng COD</span>\n                        <br>\n" +
                 "                        <span class=\"text-muted\">Giao hàng rồi mới thanh toán bằng tiền mặt cho Shipper</span>",
                 "3 - 5 ngày");

@@ -1,0 +1,22 @@
+using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore;
+using YGOVN2.Shared;
+
+namespace YGOVN2
+{
+    /// <summary>The shop's database: Identity's users and the placed orders.</summary>
+    public class ShopDbContext : IdentityDbContext<CustomUser>
+    {
+        public ShopDbContext(DbContextOptions<ShopDbContext> options) : base(options)
+        {
+        }
+
+        public DbSet<Order> Orders { get; set; }
+
+        protected override void OnModelCreating(ModelBuilder builder)
+        {
+            base.OnModelCreating(builder);
+            builder.Entity<Order>().OwnsMany(o => o.Lines);
+        }
+    }
+}
