@@ -16,7 +16,13 @@ namespace YGOVN2
         protected override void OnModelCreating(ModelBuilder builder)
         {
             base.OnModelCreating(builder);
-            builder.Entity<Order>().OwnsMany(o => o.Lines);
+            // Each line gets its own generated key: SQLite numbers only a single-column key.
+            builder.Entity<Order>().OwnsMany(o => o.Lines, line =>
+            {
+                line.ToTable("OrderLines");
+                line.Property<int>("Id");
+                line.HasKey("Id");
+            });
         }
     }
 }
