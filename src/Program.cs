@@ -2,7 +2,6 @@ using InterfaceService.Services;
 using InterfaceService.State;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.EntityFrameworkCore;
-using Radzen;
 using ShopService.Services;
 using YGOVN2;
 using YGOVN2.Shared;
@@ -26,7 +25,6 @@ public partial class Program
     /// <summary>Every service that the checkout pages inject.</summary>
     public static void AddCheckoutServices(IServiceCollection services, IConfiguration configuration)
     {
-        services.AddRadzenComponents();
         services.AddDbContext<ShopDbContext>(options => options.UseSqlite(configuration.GetConnectionString("Shop")));
         // Identity accepts every password that the information step's own rule accepts:
         // at least 8 characters with a digit and a capital letter.
@@ -35,7 +33,6 @@ public partial class Program
             options.Password.RequiredLength = 8;
             options.Password.RequireNonAlphanumeric = false;
             options.Password.RequireLowercase = false;
-            options.User.RequireUniqueEmail = true;
         }).AddEntityFrameworkStores<ShopDbContext>();
         services.AddScoped<AuthenticationStateProvider, SignInStandIn>();
         services.AddScoped<InterfaceService.Services.IAuthenticationStateProvider, AuthenticationStateService>();
