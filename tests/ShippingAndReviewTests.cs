@@ -128,14 +128,15 @@ public class ShippingAndReviewTests : CheckoutTest
     }
 
     [Theory]
-    [InlineData(typeof(CheckoutPage.CheckoutPage), "Cung cấp thông tin", "Thông tin")]
-    [InlineData(typeof(CheckoutShipping), "Chọn phương thức thanh toán và nhận hàng", "Giao hàng")]
-    [InlineData(typeof(CheckoutReview), "Xác thực đơn hàng", "Xác thực")]
-    public void EachStepSetsTitleDescriptionKeywordsAndShowsItsTitleBar(Type step, string title, string pageName)
+    [InlineData("/checkout", "Cung cấp thông tin", "Thông tin")]
+    [InlineData("/checkout/shipping", "Chọn phương thức thanh toán và nhận hàng", "Giao hàng")]
+    [InlineData("/checkout/review", "Xác thực đơn hàng", "Xác thực")]
+    public void EachStepsAddressSetsTitleDescriptionKeywordsAndShowsItsTitleBar(string address, string title, string pageName)
     {
         StoreCheckout(Cod);
+        Services.GetRequiredService<NavigationManager>().NavigateTo(address);
         var head = Render<HeadOutlet>();
-        var page = Render(builder => { builder.OpenComponent(0, step); builder.CloseComponent(); });
+        var page = Render<YGOVN2.Routes>();
         head.WaitForAssertion(() => Assert.Equal(title, head.Find("title").TextContent));
         Assert.NotEmpty(head.Find("meta[name=description]").GetAttribute("content"));
         Assert.Contains("checkout", head.Find("meta[name=keywords]").GetAttribute("content"));
