@@ -49,9 +49,9 @@ public abstract class CheckoutTest : BunitContext
         new() { ItemId = 2, Name = "Sleeves", Image = "https://cdn.example/sleeves.png", Category = "Phụ kiện", PriceDouble = 30000, Quantity = 1 }
     };
 
-    protected void Store(string key, object value) => LocalStorage[key] = JsonSerializer.Serialize(value, new JsonSerializerOptions(JsonSerializerDefaults.Web));
+    protected void Store(string key, object value) => LocalStorage[key] = JsonSerializer.Serialize(value, JsonSerializerOptions.Web);
 
-    protected T Stored<T>(string key) => JsonSerializer.Deserialize<T>(LocalStorage[key], new JsonSerializerOptions(JsonSerializerDefaults.Web));
+    protected T Stored<T>(string key) => JsonSerializer.Deserialize<T>(LocalStorage[key], JsonSerializerOptions.Web);
 
     /// <summary>A cart and the buyer's details, as the information step leaves them.</summary>
     protected void StoreCheckout(string shipMethod)

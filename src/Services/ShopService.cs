@@ -31,7 +31,6 @@ namespace ShopService.Services
         public const string InfoKey = "checkout-info";
         public const string NoteKey = "checkout-note";
         public const string ShipMethodKey = "checkout-ship-method";
-        private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
         private static readonly string AddressFile = Path.Combine(AppContext.BaseDirectory, "Data", "vietnam-address.json");
 
         private readonly IJSRuntime _jsRuntime;
@@ -46,11 +45,11 @@ namespace ShopService.Services
         private async Task<T> GetItem<T>(string key)
         {
             var json = await _jsRuntime.InvokeAsync<string>("localStorage.getItem", key);
-            return json == null ? default : JsonSerializer.Deserialize<T>(json, Json);
+            return json == null ? default : JsonSerializer.Deserialize<T>(json, JsonSerializerOptions.Web);
         }
 
         private async Task SetItem(string key, object value) =>
-            await _jsRuntime.InvokeVoidAsync("localStorage.setItem", key, JsonSerializer.Serialize(value, Json));
+            await _jsRuntime.InvokeVoidAsync("localStorage.setItem", key, JsonSerializer.Serialize(value, JsonSerializerOptions.Web));
 
         public async Task<List<Cart>> GetCurrentCart() => await GetItem<List<Cart>>(CartKey) ?? new List<Cart>();
 
@@ -101,7 +100,7 @@ namespace ShopService.Services
         public async Task<List<City>> GetCity()
         {
             await using var file = File.OpenRead(AddressFile);
-            return await JsonSerializer.DeserializeAsync<List<City>>(file, Json);
+            return await JsonSerializer.DeserializeAsync<List<City>>(file, JsonSerializerOptions.Web);
         }
 
         public async Task<List<District>> GetDistrictList(string city) =>
