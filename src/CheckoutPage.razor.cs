@@ -523,6 +523,7 @@ namespace CheckoutPage
 
                 if (ShopInfo.Password != ShopInfo.ConfirmPassword)
                 {
+                    await JSRuntime.InvokeVoidAsync("IncorrectConfirmPasswordVN");
                     return;
                 }
                 var Checkuser = await this._userService.GetSingleUserByEmail(ShopInfo.Email);
@@ -574,11 +575,15 @@ namespace CheckoutPage
         public async Task OnSelectCity()
         {
             DistrictList = new List<District>();
+            ShopInfo.District = null;
+            ShopInfo.Ward = null;
+            WardList = new List<Ward>();
             DistrictList = await _shopService.GetDistrictList(ShopInfo.City);
         }
         public async Task OnSelectDistrict()
         {
             WardList = new List<Ward>();
+            ShopInfo.Ward = null;
             WardList = await _shopService.GetWardList(ShopInfo.City, ShopInfo.District);
         }
         public void OnSelectWard()
@@ -601,7 +606,7 @@ namespace CheckoutPage
         }
         private async Task ReloadCart()
         {
-            this.Carts = await _shopService.GetCurrentCart();
+            this.Carts = await _shopService.GetCurrentCart() ?? new List<Cart>();
             StateHasChanged();
         }
         public async Task GetData()
@@ -645,7 +650,7 @@ namespace CheckoutPage
             ShopInfo.ConfirmEmail = User.Email;
             ShopInfo.PhoneNumber = User.PhoneNumber;
             ShopInfo.Notes = await _shopService.GetCurrentNote();
-            this.Carts = await _shopService.GetCurrentCart();
+            this.Carts = await _shopService.GetCurrentCart() ?? new List<Cart>();
             CityList = await _shopService.GetCity();
             IsLoading = false;
             if (this.Carts == null || this.Carts.Count == 0)
@@ -661,11 +666,13 @@ namespace CheckoutPage
         private PersistingComponentStateSubscription persistingSubscription;
         void IDisposable.Dispose()
         {
+            Dispose();
             persistingSubscription.Dispose();
         }
 
         protected override async Task OnParametersSetAsync()
         {
+            persistingSubscription.Dispose();
             persistingSubscription = ApplicationState.RegisterOnPersisting(Persist);
             Title = "Cung cấp thông tin";
             Description = "Cung cấp thông tin cần thiết để mua hàng ở YGO Việt Nam.";

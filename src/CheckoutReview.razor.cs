@@ -77,7 +77,7 @@ namespace CheckoutPage
 
         private async Task ReloadCart()
         {
-            Carts = await _shopService.GetCurrentCart();
+            Carts = await _shopService.GetCurrentCart() ?? new List<Cart>();
             StateHasChanged();
         }
         private Microsoft.AspNetCore.Components.PersistingComponentStateSubscription persistingSubscription;
@@ -100,6 +100,7 @@ namespace CheckoutPage
         }
         protected override async Task OnParametersSetAsync()
         {
+            persistingSubscription.Dispose();
             persistingSubscription = ApplicationState.RegisterOnPersisting(Persist);
             Title = "Xác thực đơn hàng";
             Description = "Xác thực thông tin đơn hàng của bạn lần cuối trước khi đặt.";
@@ -141,7 +142,7 @@ namespace CheckoutPage
             ShopInfo.Notes = await _shopService.GetCurrentNote();
             ShippingMethod = await _shopService.GetCurrentShipMethod();
 
-            Carts = await _shopService.GetCurrentCart();
+            Carts = await _shopService.GetCurrentCart() ?? new List<Cart>();
             IsLoading = false;
             // Any missing name, address part, email, phone, shipping method, or an empty cart
             // sends the buyer back to the cart.

@@ -357,8 +357,8 @@ namespace CheckoutPage
             IsButtonLoading = true;
             StateHasChanged();
 
-            // Reads the chosen shipping method from the shop service, not from the radio buttons
-            // on this page, and writes it back as the current method for the review step.
+            // Reads the checked shipping-method radio on this page through the shop service, and
+            // writes it back as the current method for the review step.
             var shippingMethod = await _shopService.GetShipMethodValue();
 
             // Only removes the cart message handler; the persisting subscription is still released
@@ -393,7 +393,7 @@ namespace CheckoutPage
 
         private async Task ReloadCart()
         {
-            Carts = await _shopService.GetCurrentCart();
+            Carts = await _shopService.GetCurrentCart() ?? new List<Cart>();
             if (Carts != null)
             {
                 var cartsc = Carts.Count;
@@ -426,7 +426,7 @@ namespace CheckoutPage
                 User = await _userService.GetSingleUserByEmail(email);
             }
 
-            Carts = await _shopService.GetCurrentCart();
+            Carts = await _shopService.GetCurrentCart() ?? new List<Cart>();
 
             IsLoading = false;
 
@@ -461,6 +461,7 @@ namespace CheckoutPage
         /// </summary>
         protected override async Task OnParametersSetAsync()
         {
+            persistingSubscription.Dispose();
             persistingSubscription = ApplicationState.RegisterOnPersisting(Persist);
 
             Title = $"Chọn phương thức thanh toán và nhận hàng";

@@ -125,6 +125,12 @@ public class ShippingAndReviewTests : CheckoutTest
         page.InvokeAsync(() => cart.SendMessage(TwoLines[0])).Wait();
         page.WaitForAssertion(() => Assert.DoesNotContain("Sleeves", page.Markup));
         Assert.Contains("100.000 VNĐ", page.Markup);
+
+        // Once the framework disposes the step, a message no longer reloads its cart.
+        DisposeComponentsAsync().Wait();
+        var reads = JSInterop.Invocations["localStorage.getItem"].Count;
+        page.InvokeAsync(() => cart.SendMessage(TwoLines[0])).Wait();
+        Assert.Equal(reads, JSInterop.Invocations["localStorage.getItem"].Count);
     }
 
     [Theory]

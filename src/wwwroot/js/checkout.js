@@ -11,3 +11,7 @@ function IncorrectPasswordFormatVN() {
 function DuplicateUser() {
     alert("Email này đã có tài khoản. Vui lòng đăng nhập hoặc dùng email khác.");
 }
+
+function IncorrectConfirmPasswordVN() {
+    alert("Mật khẩu xác nhận không khớp.");
+}
