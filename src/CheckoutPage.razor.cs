@@ -606,7 +606,7 @@ namespace CheckoutPage
         }
         private async Task ReloadCart()
         {
-            this.Carts = await _shopService.GetCurrentCart() ?? new List<Cart>();
+            this.Carts = await _shopService.GetCurrentCart();
             StateHasChanged();
         }
         public async Task GetData()
@@ -650,7 +650,7 @@ namespace CheckoutPage
             ShopInfo.ConfirmEmail = User.Email;
             ShopInfo.PhoneNumber = User.PhoneNumber;
             ShopInfo.Notes = await _shopService.GetCurrentNote();
-            this.Carts = await _shopService.GetCurrentCart() ?? new List<Cart>();
+            this.Carts = await _shopService.GetCurrentCart();
             CityList = await _shopService.GetCity();
             IsLoading = false;
             if (this.Carts == null || this.Carts.Count == 0)

@@ -77,7 +77,7 @@ namespace CheckoutPage
 
         private async Task ReloadCart()
         {
-            Carts = await _shopService.GetCurrentCart() ?? new List<Cart>();
+            Carts = await _shopService.GetCurrentCart();
             StateHasChanged();
         }
         private Microsoft.AspNetCore.Components.PersistingComponentStateSubscription persistingSubscription;
@@ -142,7 +142,7 @@ namespace CheckoutPage
             ShopInfo.Notes = await _shopService.GetCurrentNote();
             ShippingMethod = await _shopService.GetCurrentShipMethod();
 
-            Carts = await _shopService.GetCurrentCart() ?? new List<Cart>();
+            Carts = await _shopService.GetCurrentCart();
             IsLoading = false;
             // Any missing name, address part, email, phone, shipping method, or an empty cart
             // sends the buyer back to the cart.

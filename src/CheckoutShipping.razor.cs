@@ -393,7 +393,7 @@ namespace CheckoutPage
 
         private async Task ReloadCart()
         {
-            Carts = await _shopService.GetCurrentCart() ?? new List<Cart>();
+            Carts = await _shopService.GetCurrentCart();
             if (Carts != null)
             {
                 var cartsc = Carts.Count;
@@ -426,7 +426,7 @@ namespace CheckoutPage
                 User = await _userService.GetSingleUserByEmail(email);
             }
 
-            Carts = await _shopService.GetCurrentCart() ?? new List<Cart>();
+            Carts = await _shopService.GetCurrentCart();
 
             IsLoading = false;
 
