@@ -51,6 +51,9 @@ public abstract class CheckoutTest : BunitContext
 
     protected void Store(string key, object value) => LocalStorage[key] = JsonSerializer.Serialize(value, JsonSerializerOptions.Web);
 
+    /// <summary>Finds and triggers on the renderer's thread and waits for the handler, so that no render in between can drop the event.</summary>
+    protected static void Act<TPage>(IRenderedComponent<TPage> page, Func<Task> trigger) where TPage : IComponent => page.InvokeAsync(trigger).Wait();
+
     protected T Stored<T>(string key) => JsonSerializer.Deserialize<T>(LocalStorage[key], JsonSerializerOptions.Web);
 
     /// <summary>A cart and the buyer's details, as the information step leaves them.</summary>

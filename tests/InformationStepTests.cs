@@ -19,27 +19,25 @@ public class InformationStepTests : CheckoutTest
 
     private static void Choose(IRenderedComponent<CheckoutPage.CheckoutPage> page, int dropDown, string name)
     {
-        page.FindAll(".rz-dropdown")[dropDown].QuerySelectorAll(".rz-dropdown-item").First(i => i.TextContent.Contains(name)).Click();
-        // A city or a district loads the next list from the data file after the click returns.
-        if (dropDown < 2) page.WaitForAssertion(() => Assert.NotEmpty(dropDown == 0 ? page.Instance.DistrictList : page.Instance.WardList));
+        Act(page, () => page.FindAll(".rz-dropdown")[dropDown].QuerySelectorAll(".rz-dropdown-item").First(i => i.TextContent.Contains(name)).ClickAsync(new()));
     }
 
     /// <summary>Fills every field as a buyer would, then chooses the city, district and ward.</summary>
     private static void Fill(IRenderedComponent<CheckoutPage.CheckoutPage> page, string email = "binh@example.vn")
     {
-        page.Find("#checkout-fn").Change("Trần");
-        page.Find("#checkout-ln").Change("Bình");
-        page.FindAll("input[type=email]")[0].Change(email);
-        page.FindAll("input[type=email]")[1].Change(email);
-        page.FindAll("input[type=text]")[2].Change("5 Lê Lợi");
-        page.FindAll("input[type=text]")[3].Change("0912345678");
+        Act(page, () => page.Find("#checkout-fn").ChangeAsync("Trần"));
+        Act(page, () => page.Find("#checkout-ln").ChangeAsync("Bình"));
+        Act(page, () => page.FindAll("input[type=email]")[0].ChangeAsync(email));
+        Act(page, () => page.FindAll("input[type=email]")[1].ChangeAsync(email));
+        Act(page, () => page.FindAll("input[type=text]")[2].ChangeAsync("5 Lê Lợi"));
+        Act(page, () => page.FindAll("input[type=text]")[3].ChangeAsync("0912345678"));
         Choose(page, 0, "Hồ Chí Minh");
         Choose(page, 1, "Quận 1");
         Choose(page, 2, "Bến Thành");
-        page.Find("textarea").Change("Gọi trước khi giao");
+        Act(page, () => page.Find("textarea").ChangeAsync("Gọi trước khi giao"));
     }
 
-    private static void Submit(IRenderedComponent<CheckoutPage.CheckoutPage> page) => page.Find("form").Submit();
+    private static void Submit(IRenderedComponent<CheckoutPage.CheckoutPage> page) => Act(page, () => page.Find("form").SubmitAsync());
 
     [Fact]
     public void ShowsCartLinesTotalAndCityList()
@@ -87,8 +85,8 @@ public class InformationStepTests : CheckoutTest
     {
         var page = OpenWithCart();
         Fill(page);
-        if (wrong == "empty phone") page.FindAll("input[type=text]")[3].Change("");
-        else page.FindAll("input[type=email]")[1].Change("khac@example.vn");
+        if (wrong == "empty phone") Act(page, () => page.FindAll("input[type=text]")[3].ChangeAsync(""));
+        else Act(page, () => page.FindAll("input[type=email]")[1].ChangeAsync("khac@example.vn"));
         Submit(page);
         Assert.Contains(message, page.Find(".validation-errors").TextContent);
         Assert.EndsWith("/", Uri);
@@ -116,9 +114,9 @@ public class InformationStepTests : CheckoutTest
     {
         var page = OpenWithCart();
         Fill(page, email);
-        page.Find("#same-address").Change(true);
-        page.FindAll("input[type=password]")[0].Change(password);
-        page.FindAll("input[type=password]")[1].Change(password);
+        Act(page, () => page.Find("#same-address").ChangeAsync(true));
+        Act(page, () => page.FindAll("input[type=password]")[0].ChangeAsync(password));
+        Act(page, () => page.FindAll("input[type=password]")[1].ChangeAsync(password));
         Submit(page);
         return page;
     }
@@ -162,7 +160,8 @@ public class InformationStepTests : CheckoutTest
     [Fact]
     public void BackButtonGoesToTheCart()
     {
-        OpenWithCart().Find("button.btn-secondary").Click();
+        var page = OpenWithCart();
+        Act(page, () => page.Find("button.btn-secondary").ClickAsync(new()));
         Assert.EndsWith("/cart", Uri);
     }
 }
@@ -185,8 +184,8 @@ public class SignedInInformationStepTests : CheckoutTest
         Assert.All(page.FindAll("input[type=email]"), e => Assert.True(e.HasAttribute("disabled")));
         Assert.Empty(page.FindAll("#same-address"));
 
-        page.FindAll("input[type=text]")[3].Change("0911111111");
-        page.Find("form").Submit();
+        Act(page, () => page.FindAll("input[type=text]")[3].ChangeAsync("0911111111"));
+        Act(page, () => page.Find("form").SubmitAsync());
         Assert.EndsWith("/checkout/shipping", Uri);
         Db.ChangeTracker.Clear();
         Assert.Equal("0911111111", Db.Users.Single().PhoneNumber);

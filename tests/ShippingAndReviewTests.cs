@@ -41,7 +41,7 @@ public class ShippingAndReviewTests : CheckoutTest
         page.WaitForAssertion(() => Assert.EndsWith("/checkout/review", Uri));
         Assert.Equal(PickUp, Stored<string>("checkout-ship-method"));
 
-        page.Find("button.btn-secondary").Click();
+        Act(page, () => page.Find("button.btn-secondary").ClickAsync(new()));
         Assert.EndsWith("/checkout", Uri);
     }
 
@@ -64,7 +64,7 @@ public class ShippingAndReviewTests : CheckoutTest
         Assert.Contains("Blue-Eyes Deck", page.Markup);
         Assert.Contains("30.000 x 1 = 30.000 VNĐ", page.Markup);
 
-        page.Find("button.btn-secondary").Click();
+        Act(page, () => page.Find("button.btn-secondary").ClickAsync(new()));
         Assert.EndsWith("/checkout/shipping", Uri);
     }
 
