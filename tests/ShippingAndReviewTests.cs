@@ -120,16 +120,16 @@ public class ShippingAndReviewTests : CheckoutTest
         Store("cart", TwoLines.Take(1));
         var cart = Services.GetRequiredService<IShoppingCart>();
 
-        page.InvokeAsync(() => cart.SendMessage(null)).Wait();
+        Act(page, () => cart.SendMessage(null));
         Assert.Contains("Sleeves", page.Markup);
-        page.InvokeAsync(() => cart.SendMessage(TwoLines[0])).Wait();
+        Act(page, () => cart.SendMessage(TwoLines[0]));
         page.WaitForAssertion(() => Assert.DoesNotContain("Sleeves", page.Markup));
         Assert.Contains("100.000 VNĐ", page.Markup);
 
         // Once the framework disposes the step, a message no longer reloads its cart.
         DisposeComponentsAsync().Wait();
         var reads = JSInterop.Invocations["localStorage.getItem"].Count;
-        page.InvokeAsync(() => cart.SendMessage(TwoLines[0])).Wait();
+        Act(page, () => cart.SendMessage(TwoLines[0]));
         Assert.Equal(reads, JSInterop.Invocations["localStorage.getItem"].Count);
     }
 
