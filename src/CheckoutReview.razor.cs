@@ -114,12 +114,12 @@ namespace CheckoutPage
             IsLoading = true;
             StateHasChanged();
             // The provider returns a pair: whether the user is signed in, and their email.
-            var (_authenticationStateProvider,_authenticationEmail) = await AuthenticationStateProvider.GetAuthenticationStateAsync();
-            IsAuthenticated = _authenticationStateProvider;
+            var (isAuthenticated, email) = await AuthenticationStateProvider.GetAuthenticationStateAsync();
+            IsAuthenticated = isAuthenticated;
             
             if (IsAuthenticated)
             {
-                User = await _userService.GetSingleUserByEmail(_authenticationEmail);
+                User = await _userService.GetSingleUserByEmail(email);
             }
             else
             {
