@@ -394,10 +394,6 @@ namespace CheckoutPage
         private async Task ReloadCart()
         {
             Carts = await _shopService.GetCurrentCart();
-            if (Carts != null)
-            {
-                var cartsc = Carts.Count;
-            }
             StateHasChanged();
         }
 
@@ -412,12 +408,9 @@ namespace CheckoutPage
             StateHasChanged();
 
             // Check Authentication
-            var checkAuth = await AuthenticationStateProvider.GetAuthenticationStateAsync();
-            // The provider returns a tuple: Item1 is the signed-in flag and Item2 is the email
-            // used to load the user. The user is only loaded when signed in; otherwise User stays
-            // the empty default instance.
-            var isAuthenticated = checkAuth.Item1;
-            var email = checkAuth.Item2;
+            // The provider returns the signed-in flag and the email used to load the user. The
+            // user is only loaded when signed in; otherwise User stays the empty default instance.
+            var (isAuthenticated, email) = await AuthenticationStateProvider.GetAuthenticationStateAsync();
 
             IsAuthenticated = isAuthenticated;
 
@@ -464,7 +457,7 @@ namespace CheckoutPage
             persistingSubscription.Dispose();
             persistingSubscription = ApplicationState.RegisterOnPersisting(Persist);
 
-            Title = $"Chọn phương thức thanh toán và nhận hàng";
+            Title = "Chọn phương thức thanh toán và nhận hàng";
             Description =
                 "Chọn hình thức thanh toán và nhận hàng phù hợp với bạn nhất để bạn có thể nhận được hàng sớm nhất và tiện lợi nhất có thể.";
             Keywords =
